@@ -118,6 +118,8 @@ namespace Rendering
 		public void UpdateImage(IntPtr ptr, System.Drawing.Size size, int stride)
 		{
 			this._renderer.Update(ptr, size, stride);
+			_dataSize = size;
+			FixDisplayParams();
 			Invalidate();
 		}
 
