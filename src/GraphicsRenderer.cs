@@ -12,6 +12,7 @@ namespace Rendering
 		private Bitmap _data = null;
 		private bool _disposed = false;
 		private Bitmap _output = null;
+		private Bitmap _wrapper = null;
 		public System.EventHandler<PrePaintTransformEventArgs> PrePaintTransform { get; set; }
 		public void Init(Control window)
 		{
@@ -63,7 +64,9 @@ namespace Rendering
 						remainingRegion.Exclude(renderRect);
 					}
 
-					pe.Graphics.FillRegion(new SolidBrush(_window.BackColor), remainingRegion);
+					using (var backBrush = new SolidBrush(_window.BackColor))
+						pe.Graphics.FillRegion(backBrush, remainingRegion);
+					remainingRegion.Dispose();
 				}
 			}
 			catch { }
@@ -135,8 +138,9 @@ namespace Rendering
 		public void Update(IntPtr ptr, System.Drawing.Size size, int stride)
 		{
 			// The bitmap uses the memory at ptr directly, so that buffer must stay valid while it
-			// is displayed.
-			_data = new Bitmap(size.Width, size.Height, stride, PixelFormat.Format32bppRgb, ptr);
+			// is displayed. The wrapper made by the previous call is released.
+			_wrapper?.Dispose();
+			_data = _wrapper = new Bitmap(size.Width, size.Height, stride, PixelFormat.Format32bppRgb, ptr);
 		}
 
 		public void Dispose()
@@ -154,6 +158,11 @@ namespace Rendering
 		{
 			if (_disposed == false)
 			{
+				if (disposing)
+				{
+					_output?.Dispose();
+					_wrapper?.Dispose();
+				}
 			}
 			_disposed = true;
 		}

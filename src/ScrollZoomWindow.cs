@@ -360,6 +360,10 @@ namespace Rendering
 			{
 				components.Dispose();
 			}
+			if (disposing)
+			{
+				_renderer.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
