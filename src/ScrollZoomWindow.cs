@@ -24,14 +24,13 @@ namespace Rendering
 		{
 			get
 			{
-				return (_renderer as GraphicsRenderer)?.PrePaintTransform;
+				return _renderer?.PrePaintTransform;
 			}
 			set
 			{
-				var r = _renderer as GraphicsRenderer;
-				if (r != null)
+				if (_renderer != null)
 				{
-					r.PrePaintTransform = value;
+					_renderer.PrePaintTransform = value;
 				}
 				else
 				{
@@ -52,9 +51,8 @@ namespace Rendering
 			SetStyle(ControlStyles.Selectable, true);
 			TabStop = true;
 			this.DoubleBuffered = true;
-			var r = new GraphicsRenderer();
-			r.Init(this);
-			_renderer = r;
+			_renderer = new GraphicsRenderer();
+			_renderer.Init(this);
 			MouseWheel += ScrollZoomView_MouseWheel;
 			MouseDown += ScrollZoomView_MouseDown;
 			MouseMove += ScrollZoomView_MouseMove;
@@ -68,12 +66,9 @@ namespace Rendering
 		{
 			try
 			{
-				{
-
-					this.ClientSize = ClientRectangle.Size;
-					this.FixDisplayParams();
-					this.Invalidate();
-				}
+				this.ClientSize = ClientRectangle.Size;
+				this.FixDisplayParams();
+				this.Invalidate();
 			}
 			catch (Exception) { }
 		}
@@ -186,7 +181,7 @@ namespace Rendering
 
 			float scale = ZoomFactor * factor;
 			float before = ZoomFactor;
-			float ZOOM_POINT = (float)0.125;
+			float ZOOM_POINT = 0.125f;
 			// Snap points are 0.125, 0.25, 0.5, then 1, 2, 3, up to 24. A step crossing one lands
 			// exactly on it, so 0.9 × 1.2 = 1.08 becomes 1.
 			while (ZOOM_POINT < 25)
@@ -239,7 +234,7 @@ namespace Rendering
 
 			// The smaller of 0.25 and the scale that fits the data within the client area less 15
 			// px. For 800×600 with 2000×1500 data, 785/2000 ≈ 0.39, so MinScale is 0.25.
-			this.MinScale = Math.Min(0.25f, Math.Min((float)(rc.Width - 15) / (float)DataSize.Width, (float)(rc.Height - 15) / (float)DataSize.Height));
+			this.MinScale = Math.Min(0.25f, Math.Min((float)(rc.Width - 15) / DataSize.Width, (float)(rc.Height - 15) / DataSize.Height));
 
 			if (ZoomFactor < MinScale) ZoomFactor = MinScale;
 
