@@ -53,16 +53,16 @@ namespace Rendering
 			this.DoubleBuffered = true;
 			_renderer = new GraphicsRenderer();
 			_renderer.Init(this);
-			MouseWheel += ScrollZoomView_MouseWheel;
-			MouseDown += ScrollZoomView_MouseDown;
-			MouseMove += ScrollZoomView_MouseMove;
-			Resize += ScrollZoomView_Resize;
+			MouseWheel += ScrollZoomWindow_MouseWheel;
+			MouseDown += ScrollZoomWindow_MouseDown;
+			MouseMove += ScrollZoomWindow_MouseMove;
+			Resize += ScrollZoomWindow_Resize;
 			// Runs FixDisplayParams once so MinScale and _center are set before the first paint.
 			Zoom(ClientRectangle.CenterPoint(), 1f);
 			Paint += control_Paint;
 		}
 
-		private void ScrollZoomView_Resize(object sender, EventArgs e)
+		private void ScrollZoomWindow_Resize(object sender, EventArgs e)
 		{
 			try
 			{
@@ -118,7 +118,7 @@ namespace Rendering
 			Invalidate();
 		}
 
-		private void ScrollZoomView_MouseMove(object sender, MouseEventArgs e)
+		private void ScrollZoomWindow_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.Button == MouseButtons.Right)
 			{
@@ -151,7 +151,7 @@ namespace Rendering
 		}
 		Point? _dragOrigin = null;
 
-		private void ScrollZoomView_MouseDown(object sender, MouseEventArgs e)
+		private void ScrollZoomWindow_MouseDown(object sender, MouseEventArgs e)
 		{
 			if (e.Button == MouseButtons.Right)
 			{
@@ -284,7 +284,7 @@ namespace Rendering
 
 			_drawingOrigin = new PointF(targetRect.X - drawingCenter.X, targetRect.Y - drawingCenter.Y);
 		}
-		private void ScrollZoomView_MouseWheel(object sender, MouseEventArgs e)
+		private void ScrollZoomWindow_MouseWheel(object sender, MouseEventArgs e)
 		{
 			var loc = e.Location;
 			// This data point is captured before zooming. The cursor is then moved to where that
