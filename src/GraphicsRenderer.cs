@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace Rendering
 {
-	// Display a 32bppRBG bitmap in an ScrollZoomWindow
+	// Displays a 32bpp RGB bitmap in a ScrollZoomWindow
 	internal class GraphicsRenderer
 	{
 		private Control _window = null;
